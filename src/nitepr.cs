@@ -88,7 +88,7 @@ namespace nitepr
 				} else if (line.Trim().StartsWith("0x")) {
 					if (line.Trim().StartsWith("0xFFFFFFFF")) {
 						address = Convert.ToInt32(Math.Round(Conversion.Val("&H" + line.ToLower().Split(' ').GetValue(1).ToString().Split('x').GetValue(1))));
-						if (address > Conversion.Val("&H01800000")) address = Convert.ToInt32(Math.Round(address + Conversion.Val("&H08800000")));
+						if (address <= Conversion.Val("&H01800000")) address = Convert.ToInt32(Math.Round(address + Conversion.Val("&H08800000")));
 						// A pointer line with a different base closes the current block before
 						// opening a new one; the same base keeps it open.
 						if (Conversions.ToDouble(tmp) > -1 & (Conversions.ToDouble(tmp) != address)) {
