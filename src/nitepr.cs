@@ -72,11 +72,11 @@ namespace nitepr
 					}
 					// "#!!" must be tested before "#!", which it also matches.
 					if (line.Trim().StartsWith("#!!")) {
-						outstr = outstr + "_C2 " + line.Substring(1).Trim() + "\n";
+						outstr = outstr + "_C2 " + line.Trim().Substring(3).Trim() + "\n";
 					} else if (line.Trim().StartsWith("#!")) {
-						outstr = outstr + "_C1 " + line.Substring(1).Trim() + "\n";
+						outstr = outstr + "_C1 " + line.Trim().Substring(2).Trim() + "\n";
 					} else {
-						outstr = outstr + "_C0 " + line.Substring(1).Trim() + "\n";
+						outstr = outstr + "_C0 " + line.Trim().Substring(1).Trim() + "\n";
 					}
 				} else if (line.Trim().StartsWith(";")) {
 					// Only a first line like ";[...]" becomes the game label.

@@ -48,7 +48,7 @@ namespace nitepr.Tests
 
 			string[] blocks = File.ReadAllText(folder + ".db").Split(new[] { "_S " }, StringSplitOptions.RemoveEmptyEntries);
 			Assert.Equal(new[] {
-				"ULES-00123\n_G NitePR Converted Game\n_C1 !Health\n_M 0x18900000 0x000003E7\n",
+				"ULES-00123\n_G NitePR Converted Game\n_C1 Health\n_M 0x18900000 0x000003E7\n",
 				"ULUS-10041\n_G [Game One]\n_C0 Money\n_M 0x08801000 0x00000063\n"
 			}, blocks.OrderBy(b => b));
 		}
@@ -77,7 +77,7 @@ namespace nitepr.Tests
 		[Fact]
 		public void CheatHeaderKinds()
 		{
-			Assert.Equal("_G NitePR Converted Game\n_C0 Plain\n_C1 !One\n_C2 !!Two", Pspar("#Plain", "#!One", "#!!Two"));
+			Assert.Equal("_G NitePR Converted Game\n_C0 Plain\n_C1 One\n_C2 Two\n_C0 Indented", Pspar("#Plain", "#!One", "#!!Two", "  #Indented"));
 		}
 
 		[Fact]
@@ -93,7 +93,7 @@ namespace nitepr.Tests
 		[Fact]
 		public void PointerBlocksOpenKeepAndClose()
 		{
-			Assert.Equal("_G NitePR Converted Game\n_C2 !!P\n" +
+			Assert.Equal("_G NitePR Converted Game\n_C2 P\n" +
 				"_M 0x68A00000 0x00000000\n_M 0xB8A00000 0x00000000\n_M 0x10000010 0x00001234\n" +
 				"_M 0x68A00000 0x00000000\n_M 0xB8A00000 0x00000000\n_M 0x10000020 0x00001234\n" +
 				"_M 0xD2000000 0x00000000\n" +
