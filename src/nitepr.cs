@@ -27,7 +27,7 @@ namespace nitepr
 			}
 			dir = new System.IO.DirectoryInfo(My.MyProject.Application.CommandLineArgs[0]);
 			// Relative output paths resolve here, so the .db lands beside the dropped folder.
-			My.MyProject.Computer.FileSystem.CurrentDirectory = System.IO.Path.GetDirectoryName(dir.FullName);
+			My.MyProject.Computer.FileSystem.CurrentDirectory = dir.Parent.FullName;
 			csv_files = dir.GetFiles("????-?????.txt");
 			Console.WriteLine("Lets begin...");
 			foreach (FileInfo _csv_file in csv_files) {
@@ -43,7 +43,7 @@ namespace nitepr
 				}
 			}
 
-			File.WriteAllText(Path.GetFileName(dir.FullName) + ".db", outstr);
+			File.WriteAllText(dir.Name + ".db", outstr);
 
 		}
 

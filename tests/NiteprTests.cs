@@ -51,6 +51,10 @@ namespace nitepr.Tests
 				"ULES-00123\n_G NitePR Converted Game\n_C1 Health\n_M 0x18900000 0x000003E7\n",
 				"ULUS-10041\n_G [Game One]\n_C0 Money\n_M 0x08801000 0x00000063\n"
 			}, blocks.OrderBy(b => b));
+
+			File.Delete(folder + ".db");
+			Run(folder + "/");
+			Assert.True(File.Exists(folder + ".db"));
 		}
 
 		[Fact]
