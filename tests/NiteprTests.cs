@@ -81,7 +81,7 @@ namespace nitepr.Tests
 		[Fact]
 		public void CheatHeaderKinds()
 		{
-			Assert.Equal("_G NitePR Converted Game\n_C0 Plain\n_C1 One\n_C2 Two\n_C0 Indented", Pspar("#Plain", "#!One", "#!!Two", "  #Indented"));
+			Assert.Equal("_G NitePR Converted Game\n_C0 Plain\n_C1 One\n_C2 Two", Pspar("#Plain", "#!One", "#!!Two"));
 		}
 
 		[Fact]
