@@ -11,7 +11,6 @@ namespace nitepr
 		[STAThread]
 		public static void Main()
 		{
-			FileInfo csv_file;
 			DirectoryInfo dir;
 			FileInfo[] csv_files;
 			string[] cols;
@@ -30,8 +29,7 @@ namespace nitepr
 			My.MyProject.Computer.FileSystem.CurrentDirectory = dir.Parent.FullName;
 			csv_files = dir.GetFiles("????-?????.txt");
 			Console.WriteLine("Lets begin...");
-			foreach (FileInfo _csv_file in csv_files) {
-				csv_file = _csv_file;
+			foreach (FileInfo csv_file in csv_files) {
 				try {
 					Console.WriteLine(csv_file);
 					fnum = FileSystem.FreeFile();
