@@ -14,7 +14,6 @@ namespace nitepr
 			DirectoryInfo dir;
 			FileInfo[] csv_files;
 			string[] cols;
-			int fnum;
 			string outstr = "";
 			if (My.MyProject.Application.CommandLineArgs.Count < 1) {
 				Console.WriteLine("Please drag and drop your NitePR folder onto the exe...");
@@ -32,7 +31,6 @@ namespace nitepr
 			foreach (FileInfo csv_file in csv_files) {
 				try {
 					Console.WriteLine(csv_file);
-					fnum = FileSystem.FreeFile();
 					cols = System.IO.File.ReadAllLines(csv_file.FullName);
 					// A failing file adds nothing and the loop moves on.
 					outstr = outstr + to_pspar(cols, System.IO.Path.GetFileNameWithoutExtension(csv_file.FullName)) + "\n";
