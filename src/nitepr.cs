@@ -118,7 +118,7 @@ namespace nitepr
 						if (address <= Conversion.Val("&H01800000") & Conversions.ToDouble(tmp) < 0) address = Convert.ToInt32(Math.Round(address + Conversion.Val("&H08800000")));
 						outstr = outstr + string.Format("_M 0x{0:X01}{1:X07} 0x{2:X08}\n", b, address, address2);
 					}
-				} else if (Operators.CompareString(line.Trim(), "", false) != 0) {
+				} else if (line.Trim() != "") {
 					outstr = outstr + "#" + line + "\n";
 				}
 				idx += 1;
