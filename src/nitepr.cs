@@ -43,7 +43,7 @@ namespace nitepr
 
 		}
 
-		public static object to_pspar(string[] nitepr, string game_id)
+		public static string to_pspar(string[] nitepr, string game_id)
 		{
 			string tmp;
 			string sectlbl;

@@ -10,7 +10,7 @@ namespace nitepr.Tests
 	{
 		static string Pspar(params string[] lines)
 		{
-			return nitepr.to_pspar(lines, "ULUS-10041").ToString().Replace("_S ULUS-10041\n", "");
+			return nitepr.to_pspar(lines, "ULUS-10041").Replace("_S ULUS-10041\n", "");
 		}
 
 		// Runs the built exe under mono from its own working directory, as a user would.
